@@ -14,6 +14,10 @@ namespace BravaRa
             ILog log = LogManager.GetLogger(t);
             log.Info(msg);
         }
+        public static void Info(Type t, String msg)
+        {
+            Log(t, msg);
+        }
         public static void Debug(Type t, String msg)
         {
             ILog log = LogManager.GetLogger(t);

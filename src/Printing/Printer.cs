@@ -10,16 +10,16 @@ using System.Drawing;
 using Spire.Pdf.HtmlConverter;
 using Spire.Pdf.Graphics;
 
-namespace BravaRa
+namespace BravaRa.Printing
 {
-    class BravaRaPdf
+    class Printer
     {
         public const String OBSARIX_PDF_FILE = "ybsfaq.pdf";
 
         private BravaRaSettings bravaRaSettings;
         private Control printThreadHandle;
 
-        public BravaRaPdf(BravaRaSettings setting, Control handle)
+        public Printer(BravaRaSettings setting, Control handle)
         {
             bravaRaSettings = setting;
             printThreadHandle = handle;
