@@ -3,7 +3,7 @@ using System.Configuration;
 namespace BravaRa.Properties
 {
     /// <summary>
-    /// 用户设置（绑定门店、纸张、边距、缩放、打印机），默认值在 App.config 的 userSettings 中
+    /// 用户设置（绑定门店、纸张、边距、缩放、打印机）
     /// </summary>
     internal sealed class Settings : ApplicationSettingsBase
     {
@@ -14,7 +14,19 @@ namespace BravaRa.Properties
             get { return defaultInstance; }
         }
 
+        /// <summary>
+        /// Each value is set again before saving: Mono writes a value that still holds its default
+        /// as empty, which would read back as "" after a restart.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+                this[property.Name] = this[property.Name];
+            base.Save();
+        }
+
         [UserScopedSetting]
+        [DefaultSettingValue("")]
         public string ClientMerchantCode
         {
             get { return (string)this["ClientMerchantCode"]; }
@@ -22,6 +34,7 @@ namespace BravaRa.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("0")]
         public int ClientMerchantID
         {
             get { return (int)this["ClientMerchantID"]; }
@@ -29,6 +42,7 @@ namespace BravaRa.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("")]
         public string ClientMerchantName
         {
             get { return (string)this["ClientMerchantName"]; }
@@ -36,6 +50,7 @@ namespace BravaRa.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("0")]
         public int ClientStoreID
         {
             get { return (int)this["ClientStoreID"]; }
@@ -43,6 +58,7 @@ namespace BravaRa.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("")]
         public string ClientStoreName
         {
             get { return (string)this["ClientStoreName"]; }
@@ -50,6 +66,7 @@ namespace BravaRa.Properties
         }
 
         [UserScopedSetting]
+        [DefaultSettingValue("")]
         public string ClientBindTime
         {
             get { return (string)this["ClientBindTime"]; }
@@ -60,6 +77,7 @@ namespace BravaRa.Properties
         /// 纸张类型（PaperTypeList的键）
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("A4")]
         public string PaperType
         {
             get { return (string)this["PaperType"]; }
@@ -70,6 +88,7 @@ namespace BravaRa.Properties
         /// 自定义纸张宽（毫米）
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("210")]
         public float PaperWidth
         {
             get { return (float)this["PaperWidth"]; }
@@ -80,6 +99,7 @@ namespace BravaRa.Properties
         /// 自定义纸张高（毫米）
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("297")]
         public float PaperHeight
         {
             get { return (float)this["PaperHeight"]; }
@@ -90,6 +110,7 @@ namespace BravaRa.Properties
         /// 左右边距（毫米）
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("0")]
         public float PaperMarginWidth
         {
             get { return (float)this["PaperMarginWidth"]; }
@@ -100,6 +121,7 @@ namespace BravaRa.Properties
         /// 上下边距（毫米）
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("0")]
         public float PaperMarginHeight
         {
             get { return (float)this["PaperMarginHeight"]; }
@@ -110,6 +132,7 @@ namespace BravaRa.Properties
         /// 页面缩放（PageScalingList的键）
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("FitSize")]
         public string PageScaling
         {
             get { return (string)this["PageScaling"]; }
@@ -120,6 +143,7 @@ namespace BravaRa.Properties
         /// 打印机名称，空为默认打印机
         /// </summary>
         [UserScopedSetting]
+        [DefaultSettingValue("")]
         public string PrinterName
         {
             get { return (string)this["PrinterName"]; }
