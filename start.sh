@@ -1,9 +1,14 @@
 #!/usr/bin/env bash
-# Builds and starts BravaRa against the cloud server at 127.0.0.1 (under Xvfb where there is no display).
+# Builds and starts BravaRa against the cloud server stand-in on 127.0.0.1 (under Xvfb where there
+# is no display), then runs the stand-in in the foreground: each line typed is sent to the client.
 set -euo pipefail
 cd "$(dirname "$0")"
-csharp -e 'Microsoft.Win32.Registry.SetValue(@"HKEY_CURRENT_USER\SOFTWARE\solrebex", "CloudServerIP", "127.0.0.1");'
+PORT=${1:-7200}
+csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_CURRENT_USER\\SOFTWARE\\solrebex\", \"CloudServerIP\", \"127.0.0.1\"); Microsoft.Win32.Registry.SetValue(@\"HKEY_CURRENT_USER\\SOFTWARE\\solrebex\", \"CloudServerPort\", \"$PORT\");"
 dotnet build src/BravaRa.csproj
-cd src/bin/Debug/net48
 export MONO_IOMAP=all
-if [ -n "${DISPLAY:-}" ]; then mono BravaRa.exe; else xvfb-run -a mono BravaRa.exe; fi
+RUN=(mono BravaRa.exe)
+[ -n "${DISPLAY:-}" ] || RUN=(xvfb-run -a "${RUN[@]}")
+# In a session of its own, the program keeps running when the stand-in is stopped with Ctrl-C.
+(cd src/bin/Debug/net48 && setsid "${RUN[@]}") &
+python3 stubs/cloud_server.py "$PORT"

@@ -131,8 +131,8 @@ namespace BravaRa.Cloud
         /// 处理拒绝消息
         /// </summary>
         private void OnMessageReject(JObject data)
-        { 
-
+        {
+            LogHelper.Info(GetType(), string.Format("Message Received - Reject - {0}", data));
         }
         /// <summary>
         /// 处理PONG消息
