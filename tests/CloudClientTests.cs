@@ -111,7 +111,7 @@ namespace BravaRa.Tests
                 context.Response.Close();
             }, null);
             Connect();
-            string printed = PrinterTests.PrintOnQueue(form => Send("{\"type\": \"print\", \"data\": {\"name\": \"t\", "
+            string printed = PrinterTests.PrintOnQueue(() => Send("{\"type\": \"print\", \"data\": {\"name\": \"t\", "
                 + "\"content\": \"http://127.0.0.1:" + port + "/page.html\", \"copies\": 1, \"landscape\": true}}"));
             web.Stop();
             using (UglyToad.PdfPig.PdfDocument pdf = UglyToad.PdfPig.PdfDocument.Open(printed))

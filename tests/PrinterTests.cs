@@ -22,7 +22,12 @@ namespace BravaRa.Tests
             Settings.Default.PageScaling = "FitSize";
             string html = "<html><body><div style=\"page-break-after:always\">第一页 one</div>"
                 + "<div style=\"height:300px\"></div><div style=\"page-break-before:always\">第三页 three</div></body></html>";
-            string printed = PrintOnQueue(form => new Printer(new BravaRaSettings(), form).PrintHtml(html, 1, false));
+            string printed;
+            using (Form window = new Form())
+            {
+                IntPtr handle = window.Handle;
+                printed = PrintOnQueue(() => new Printer(new BravaRaSettings(), window).PrintHtml(html, 1, false));
+            }
             using (PigDocument pdf = PigDocument.Open(printed))
             {
                 Assert.Equal(2, pdf.NumberOfPages);
@@ -34,29 +39,25 @@ namespace BravaRa.Tests
         }
 
         /// <summary>
-        /// Runs the job on a window's message loop, as the program does, and waits for the PDF
-        /// that the CUPS "PDF" queue writes into ~/PDF.
+        /// Runs the job, pumps this thread's window messages as the program's message loop does,
+        /// and waits for the PDF that the CUPS "PDF" queue writes into ~/PDF.
         /// </summary>
-        internal static string PrintOnQueue(Action<Form> job)
+        internal static string PrintOnQueue(Action job)
         {
             string folder = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
-            DateTime start = DateTime.Now.AddSeconds(-1);
-            using (Form form = new Form())
+            string[] before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+            job();
+            for (int i = 0; i < 600; i++)
             {
-                IntPtr handle = form.Handle;
-                job(form);
-                for (int i = 0; i < 600; i++)
+                Application.DoEvents();
+                Thread.Sleep(100);
+                string printed = Directory.Exists(folder)
+                    ? Directory.GetFiles(folder, "OBSARIX*").Except(before).FirstOrDefault()
+                    : null;
+                if (printed != null)
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(100);
-                    string printed = Directory.Exists(folder)
-                        ? Directory.GetFiles(folder, "OBSARIX*").FirstOrDefault(f => File.GetLastWriteTime(f) > start)
-                        : null;
-                    if (printed != null)
-                    {
-                        Thread.Sleep(500);
-                        return printed;
-                    }
+                    Thread.Sleep(500);
+                    return printed;
                 }
             }
             throw new TimeoutException("nothing printed into " + folder);
