@@ -6,6 +6,8 @@ cd "$(dirname "$0")"
 PORT=${1:-7200}
 csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_CURRENT_USER\\SOFTWARE\\solrebex\", \"CloudServerIP\", \"127.0.0.1\"); Microsoft.Win32.Registry.SetValue(@\"HKEY_CURRENT_USER\\SOFTWARE\\solrebex\", \"CloudServerPort\", \"$PORT\");"
 dotnet build src/BravaRa.csproj
+# Printing needs cupsd (./test.sh installs it and the printer "PDF"): start it unless one answers.
+for i in $(seq 30); do lpstat -r | grep -q "is running" && break; $([ "$(id -u)" = 0 ] || echo sudo) cupsd || sleep 1; done
 export MONO_IOMAP=all
 RUN=(mono BravaRa.exe)
 [ -n "${DISPLAY:-}" ] || RUN=(xvfb-run -a "${RUN[@]}")
