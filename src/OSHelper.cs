@@ -137,27 +137,31 @@ namespace BravaRa
             String info = "From: " + from + "\nTo: " + to + "\nSubject: " + subject + "\nAttachment: " + filename;
             try
             {
-                MailMessage msg = new MailMessage();
-                msg.Subject = subject;
-                msg.To.Add(new MailAddress(to));
-                msg.From = new MailAddress(from);
-                msg.Body = body;
-                // A missing attachment path is skipped silently and the mail is still sent without
-                // it.
-                if (File.Exists(filename))
+                using (MailMessage msg = new MailMessage())
                 {
-                    msg.Attachments.Add(new Attachment(filename));
+                    msg.Subject = subject;
+                    msg.To.Add(new MailAddress(to));
+                    msg.From = new MailAddress(from);
+                    msg.Body = body;
+                    // A missing attachment path is skipped silently and the mail is still sent without
+                    // it.
+                    if (File.Exists(filename))
+                    {
+                        msg.Attachments.Add(new Attachment(filename));
+                    }
+                    // Port 25 is used with EnableSsl, so the SMTP server has to support STARTTLS on
+                    // that port.
+                    using (SmtpClient client = new SmtpClient("smtp.163.com", 25))
+                    {
+                        client.EnableSsl = true;
+                        client.DeliveryMethod = SmtpDeliveryMethod.Network;
+                        // The explicit Credentials set on the next line replace the default-credentials
+                        // setting.
+                        client.UseDefaultCredentials = true;
+                        client.Credentials = new NetworkCredential("YOUR_SMTP_ACCOUNT", "YOUR_SMTP_PASSWORD");
+                        client.Send(msg);
+                    }
                 }
-                // Port 25 is used with EnableSsl, so the SMTP server has to support STARTTLS on
-                // that port.
-                SmtpClient client = new SmtpClient("smtp.163.com", 25);
-                client.EnableSsl = true;
-                client.DeliveryMethod = SmtpDeliveryMethod.Network;
-                // The explicit Credentials set on the next line replace the default-credentials
-                // setting.
-                client.UseDefaultCredentials = true;
-                client.Credentials = new NetworkCredential("YOUR_SMTP_ACCOUNT", "YOUR_SMTP_PASSWORD");
-                client.Send(msg);
                 ProcessResult(action, info, true, "");
             }
             catch (Exception e)
@@ -214,8 +218,10 @@ namespace BravaRa
             try
             {
                 RegistryKey rk = Registry.LocalMachine;
-                RegistryKey run = rk.OpenSubKey(KeyPath, true);
-                run.SetValue(KeyName, KeyValue);
+                using (RegistryKey run = rk.OpenSubKey(KeyPath, true))
+                {
+                    run.SetValue(KeyName, KeyValue);
+                }
                 ProcessResult(action, info, true, "");
             }
             catch (Exception e)

@@ -12,6 +12,7 @@ using BravaRa.Printing;
 using BravaRa.Properties;
 using BravaRa.Util;
 using Newtonsoft.Json.Linq;
+using UglyToad.PdfPig.Content;
 using Xunit;
 
 namespace BravaRa.Tests
@@ -67,6 +68,9 @@ namespace BravaRa.Tests
         public void BindAndUnbindAreKept()
         {
             Connect();
+            // A message without the fields it needs fails alone: the next one is still received.
+            Send("{\"type\": \"welcome\", \"data\": {\"client_id\": \"s2\", \"client_auth\": \"a2\"}}");
+            WaitFor(() => client.Status.LastSessionID == "s2");
             Send("{\"type\": \"bind\", \"data\": {\"merchant_code\": \"B1\", \"merchant_id\": 11, \"merchant_name\": \"服装店\", "
                 + "\"store_id\": 3, \"store_name\": \"一号店\"}}");
             WaitFor(() => client.Merchant.MerchantCode == "B1");
@@ -103,21 +107,52 @@ namespace BravaRa.Tests
             free.Stop();
             web.Prefixes.Add("http://127.0.0.1:" + port + "/");
             web.Start();
-            web.BeginGetContext(result =>
+            ManualResetEvent firstAsked = new ManualResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            AsyncCallback serve = result =>
             {
                 HttpListenerContext context = web.EndGetContext(result);
+                if (context.Request.Url.AbsolutePath == "/one.html")
+                {
+                    firstAsked.Set();
+                    release.WaitOne(30000);
+                }
                 byte[] page = Encoding.UTF8.GetBytes("<html><head><meta charset=\"utf-8\"></head><body>云打印 cloud print</body></html>");
                 context.Response.OutputStream.Write(page, 0, page.Length);
                 context.Response.Close();
-            }, null);
+            };
+            web.BeginGetContext(serve, null);
+            web.BeginGetContext(serve, null);
             Connect();
-            string printed = PrinterTests.PrintOnQueue(() => Send("{\"type\": \"print\", \"data\": {\"name\": \"t\", "
-                + "\"content\": \"http://127.0.0.1:" + port + "/page.html\", \"copies\": 1, \"landscape\": true}}"));
+            // The second job (portrait) comes while the first one's page (landscape) is downloading.
+            string second = PrinterTests.PrintOnQueue(() =>
+            {
+                Send("{\"type\": \"print\", \"data\": {\"name\": \"t\", "
+                    + "\"content\": \"http://127.0.0.1:" + port + "/one.html\", \"copies\": 1, \"landscape\": true}}");
+                firstAsked.WaitOne(10000);
+                Send("{\"type\": \"print\", \"data\": {\"name\": \"t\", "
+                    + "\"content\": \"http://127.0.0.1:" + port + "/two.html\", \"copies\": 1, \"landscape\": false}}");
+            });
+            string first = PrinterTests.PrintOnQueue(() => release.Set());
             web.Stop();
-            using (UglyToad.PdfPig.PdfDocument pdf = UglyToad.PdfPig.PdfDocument.Open(printed))
+            using (UglyToad.PdfPig.PdfDocument pdf = UglyToad.PdfPig.PdfDocument.Open(first))
             {
                 Assert.Equal(1, pdf.NumberOfPages);
                 Assert.InRange(pdf.GetPage(1).Height, 841, 843);
+            }
+            // The landscape job is turned on the A4 sheet: its line runs down the sheet, not across.
+            Assert.False(LineRunsAcross(first));
+            Assert.True(LineRunsAcross(second));
+        }
+
+        private static bool LineRunsAcross(string file)
+        {
+            using (UglyToad.PdfPig.PdfDocument pdf = UglyToad.PdfPig.PdfDocument.Open(file))
+            {
+                Letter[] letters = pdf.GetPage(1).Letters.ToArray();
+                Assert.NotEmpty(letters);
+                return letters.Max(l => l.Location.X) - letters.Min(l => l.Location.X)
+                    > letters.Max(l => l.Location.Y) - letters.Min(l => l.Location.Y);
             }
         }
 

@@ -206,6 +206,7 @@ namespace BravaRa.Cloud
                 {
                     Status.OnConnectionFail();
                     RaiseClientStatusChangedEvent();
+                    if (socket != null) { socket.Close(); }
                     Connect();
                 }
             }
@@ -243,7 +244,15 @@ namespace BravaRa.Cloud
                     if (len > 0)
                     {
                         var message = Encoding.UTF8.GetString(buffer, 0, len);
-                        dispatcher.Process(message);
+                        try
+                        {
+                            dispatcher.Process(message);
+                        }
+                        catch (Exception ex)
+                        {
+                            //消息无法处理时记录错误，继续接收下一条消息
+                            LogHelper.Error(GetType(), ex);
+                        }
                         RaiseClientStatusChangedEvent();
                         LogHelper.Debug(GetType(), message);
                         socket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(OnMessageReceived), socket);

@@ -154,8 +154,11 @@ namespace BravaRa.Cloud
             string log = string.Format("\n\tName: {0}\n\tUrl: {1}\n\tCopies: {2}\n\tLandscape: {3}",
                 this.printName, this.printUrl, this.printCopies, this.printLandscape);
             LogHelper.Info(GetType(), string.Format("Message Received - Print - {0}", log));
-            //开启线程进行打印工作
-            Thread thread = new Thread(new ThreadStart(DownloadAndPrint));
+            //开启线程进行打印工作，参数随线程传入，下一条打印消息不会改写
+            string url = this.printUrl;
+            short copies = this.printCopies;
+            bool landscape = this.printLandscape;
+            Thread thread = new Thread(() => DownloadAndPrint(url, copies, landscape));
             thread.IsBackground = true;
             thread.Start();
         }
@@ -217,16 +220,16 @@ namespace BravaRa.Cloud
         /// <summary>
         /// 下载并打印
         /// </summary>
-        private void DownloadAndPrint()
+        private void DownloadAndPrint(string url, short copies, bool landscape)
         {
             try
             {
                 //处理请求下载打印任务数据（仅支持http/https地址）
                 Uri uri;
-                if (!Uri.TryCreate(this.printUrl, UriKind.Absolute, out uri)
+                if (!Uri.TryCreate(url, UriKind.Absolute, out uri)
                     || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
                 {
-                    LogHelper.Error(GetType(), string.Format("Unsupported Print Url - {0}", this.printUrl));
+                    LogHelper.Error(GetType(), string.Format("Unsupported Print Url - {0}", url));
                     return;
                 }
                 HttpWebRequest request = WebRequest.Create(uri) as HttpWebRequest;
@@ -237,7 +240,7 @@ namespace BravaRa.Cloud
                     StreamReader sr = new StreamReader(stream, Encoding.UTF8);
                     string html = sr.ReadToEnd();
                     //调用打印方法
-                    printer.PrintHtml(html, this.printCopies, this.printLandscape);
+                    printer.PrintHtml(html, copies, landscape);
                 }
             }
             catch (Exception ex)

@@ -119,7 +119,14 @@ namespace BravaRa.Printing
         public void PrintTestPage() {
             printThreadHandle.BeginInvoke(new ThreadStart(() =>
             {
-                PrintPdfFile(Application.StartupPath + "\\" + OBSARIX_PDF_FILE, 1);
+                try
+                {
+                    PrintPdfFile(Application.StartupPath + "\\" + OBSARIX_PDF_FILE, 1);
+                }
+                catch (Exception e)
+                {
+                    LogHelper.Error(GetType(), e);
+                }
             }));
         }
 
@@ -176,44 +183,50 @@ namespace BravaRa.Printing
         private void PrintPdfFile(String filename, short copies)
         {
             PdfDocument doc = new PdfDocument(filename);
-            //porec for deleting blank pages
-            for (int i = 0; i < doc.Pages.Count; i++)
+            try
             {
-                PdfPageBase page = doc.Pages[i];
-                if (page.IsBlank())
+                //porec for deleting blank pages
+                for (int i = 0; i < doc.Pages.Count; i++)
                 {
-                    doc.Pages.Remove(page);
-                    i--;
+                    PdfPageBase page = doc.Pages[i];
+                    if (page.IsBlank())
+                    {
+                        doc.Pages.Remove(page);
+                        i--;
+                    }
+                }
+                //proc for printing
+                if (doc.Pages.Count > 0)//still some left
+                {
+                    OBSARIXSize firstSize = new OBSARIXSize();
+                    firstSize.pt((int)doc.Pages[0].Size.Width, (int)doc.Pages[0].Size.Height);
+                    OBSARIXSize paperSize = new OBSARIXSize();
+                    paperSize.inch100(
+                        bravaRaSettings.PaperSize.inch100Width, bravaRaSettings.PaperSize.inch100Height
+                    );
+                    // Only the first page sets the orientation for the whole job. The page is printed
+                    // rotated when its wide flag differs from the paper's.
+                    Boolean isLandscape = firstSize.isWide != paperSize.isWide;
+                    PdfSinglePageScalingMode scaingMode = bravaRaSettings.GetPageScaling();
+                    int width = bravaRaSettings.PaperMargin.inch100Width;
+                    int height = bravaRaSettings.PaperMargin.inch100Height;
+                    doc.PageSettings.Rotate = isLandscape ? PdfPageRotateAngle.RotateAngle90 : PdfPageRotateAngle.RotateAngle0;
+                    doc.PageSettings.Orientation = isLandscape ? PdfPageOrientation.Landscape : PdfPageOrientation.Portrait;
+                    doc.PrintSettings.Landscape = isLandscape;
+                    doc.PrintSettings.SelectSinglePageLayout(scaingMode, false);
+                    // The margin's width value sets left and right, and its height value sets top and
+                    // bottom, all in hundredths of an inch.
+                    doc.PrintSettings.SetPaperMargins(height, height, width, width);
+                    doc.PrintSettings.PaperSize = new PaperSize("BravaRa", paperSize.inch100Width, paperSize.inch100Height);
+                    doc.PrintSettings.PrinterName = bravaRaSettings.PrinterName;
+                    doc.PrintSettings.Copies = copies;
+                    doc.Print();
                 }
             }
-            //proc for printing
-            if (doc.Pages.Count > 0)//still some left
+            finally
             {
-                OBSARIXSize firstSize = new OBSARIXSize();
-                firstSize.pt((int)doc.Pages[0].Size.Width, (int)doc.Pages[0].Size.Height);
-                OBSARIXSize paperSize = new OBSARIXSize();
-                paperSize.inch100(
-                    bravaRaSettings.PaperSize.inch100Width, bravaRaSettings.PaperSize.inch100Height
-                );
-                // Only the first page sets the orientation for the whole job. The page is printed
-                // rotated when its wide flag differs from the paper's.
-                Boolean isLandscape = firstSize.isWide != paperSize.isWide;
-                PdfSinglePageScalingMode scaingMode = bravaRaSettings.GetPageScaling();
-                int width = bravaRaSettings.PaperMargin.inch100Width;
-                int height = bravaRaSettings.PaperMargin.inch100Height;
-                doc.PageSettings.Rotate = isLandscape ? PdfPageRotateAngle.RotateAngle90 : PdfPageRotateAngle.RotateAngle0;
-                doc.PageSettings.Orientation = isLandscape ? PdfPageOrientation.Landscape : PdfPageOrientation.Portrait;
-                doc.PrintSettings.Landscape = isLandscape;
-                doc.PrintSettings.SelectSinglePageLayout(scaingMode, false);
-                // The margin's width value sets left and right, and its height value sets top and
-                // bottom, all in hundredths of an inch.
-                doc.PrintSettings.SetPaperMargins(height, height, width, width);
-                doc.PrintSettings.PaperSize = new PaperSize("BravaRa", paperSize.inch100Width, paperSize.inch100Height);
-                doc.PrintSettings.PrinterName = bravaRaSettings.PrinterName;
-                doc.PrintSettings.Copies = copies;
-                doc.Print();
+                doc.Close();
             }
-            doc.Close();
         }
     }
 }
