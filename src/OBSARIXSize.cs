@@ -90,8 +90,8 @@ namespace BravaRa
             // The mm value uses the exact ratio of 72 pt per inch. The inch-based units are then
             // rounded again, so a round trip may differ by a point. For example, 595 pt gives
             // 209.9 mm, then 8.26 in and 594 pt.
-            _mmWidth = (float)(w / 72f * 25.4f);
-            _mmHeight = (float)(h / 72f * 25.4f);
+            _mmWidth = w / 72f * 25.4f;
+            _mmHeight = h / 72f * 25.4f;
             _inchWidth = UnitInch(_mmWidth);
             _inchHeight = UnitInch(_mmHeight);
             _inch100Width = UnitInch100(_mmWidth);
@@ -107,8 +107,8 @@ namespace BravaRa
             _pxWidth = w;
             _pxHeight = h;
             // Pixels assume 96 per inch. For example, 793 px gives about 209.8 mm.
-            _mmWidth = (float)(w / 96f * 25.4f);
-            _mmHeight = (float)(h / 96f * 25.4f);
+            _mmWidth = w / 96f * 25.4f;
+            _mmHeight = h / 96f * 25.4f;
             _inchWidth = UnitInch(_mmWidth);
             _inchHeight = UnitInch(_mmHeight);
             _inch100Width = UnitInch100(_mmWidth);
@@ -126,8 +126,8 @@ namespace BravaRa
             // The cast truncates, so 8.275 in becomes 827 hundredths.
             _inch100Width = (int)(w * 100);
             _inch100Height = (int)(h * 100);
-            _mmWidth = (float)(w * 25.4f);
-            _mmHeight = (float)(h * 25.4f);
+            _mmWidth = w * 25.4f;
+            _mmHeight = h * 25.4f;
             _ptWidth = UnitPt(_mmWidth);
             _ptHeight = UnitPt(_mmHeight);
             _pxWidth = UnitPx(_mmWidth);
@@ -141,12 +141,12 @@ namespace BravaRa
 
         public OBSARIXSize inch100(int w, int h)
         {
-            _inchWidth = (float)(w / 100f);
-            _inchHeight = (float)(h / 100f);
+            _inchWidth = w / 100f;
+            _inchHeight = h / 100f;
             _inch100Width = w;
             _inch100Height = h;
-            _mmWidth = (float)(w / 100f * 25.4f);
-            _mmHeight = (float)(h / 100f * 25.4f);
+            _mmWidth = w / 100f * 25.4f;
+            _mmHeight = h / 100f * 25.4f;
             _ptWidth = UnitPt(_mmWidth);
             _ptHeight = UnitPt(_mmHeight);
             _pxWidth = UnitPx(_mmWidth);

@@ -258,7 +258,7 @@ namespace BravaRa
                 p.StandardInput.AutoFlush = true;
                 // Output is read to the end before waiting. A full redirected pipe could otherwise
                 // block the child process.
-                String output = p.StandardOutput.ReadToEnd();
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 p.Close();
                 ProcessResult(action, command, true, "");

@@ -180,8 +180,7 @@ namespace BravaRa.Cloud
                 if (!socket.Connected) return false;
                 bool part1 = socket.Poll(1000, SelectMode.SelectRead);
                 bool part2 = (socket.Available == 0);
-                bool connected = !(part1 && part2);
-                return connected;
+                return !(part1 && part2);
             }
             catch (Exception ex)
             {

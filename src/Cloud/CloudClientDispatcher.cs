@@ -98,7 +98,7 @@ namespace BravaRa.Cloud
         /// </summary>
         public void Process(string message)
         {
-            JObject root = JObject.Parse(message) as JObject;
+            JObject root = JObject.Parse(message);
             string type = root["type"].ToString();
             JObject data = root["data"] as JObject;
             switch (type)

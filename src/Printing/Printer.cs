@@ -132,12 +132,10 @@ namespace BravaRa.Printing
 
         private String GetPdfFileName()
         {
-            String filepath = Application.StartupPath;
-            String pdfpath = filepath + "\\pdf";
+            String pdfpath = Application.StartupPath + "\\pdf";
             if (!Directory.Exists(pdfpath)) Directory.CreateDirectory(pdfpath);
             // Names are made to the second, so two jobs in the same second write to the same file.
-            String pdfFile = pdfpath + "\\OBSARIX" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".pdf";
-            return pdfFile;
+            return pdfpath + "\\OBSARIX" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".pdf";
         }
 
         private void SaveHtmlToPdf(String html, String filename, OBSARIXSize pdfSize)
