@@ -86,9 +86,9 @@ namespace BravaRa.Cloud
         /// <summary>
         /// 构造函数
         /// </summary>
-        public CloudClientDispatcher(CloudClientMerchant info, CloudClientStatus status, CloudClientSettings settings, Printer printer)
+        public CloudClientDispatcher(CloudClientMerchant merchant, CloudClientStatus status, CloudClientSettings settings, Printer printer)
         {
-            Merchant = info;
+            Merchant = merchant;
             Status = status;
             Settings = settings;
             this.printer = printer;

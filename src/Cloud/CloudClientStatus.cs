@@ -100,8 +100,8 @@ namespace BravaRa.Cloud
         /// </summary>
         public void OnConnectionSuccess(string server)
         {
-            var suffx = RetryTimes > 0 ? string.Format(" (Retry {0} Times)", RetryTimes) : "";
-            LogHelper.Info(GetType(), string.Format("Socket Connected - {0}{1}", server, suffx)); 
+            var suffix = RetryTimes > 0 ? string.Format(" (Retry {0} Times)", RetryTimes) : "";
+            LogHelper.Info(GetType(), string.Format("Socket Connected - {0}{1}", server, suffix)); 
             Reset();
             IsConnected = true; 
             LastConnectTime = OSInfo.Time;

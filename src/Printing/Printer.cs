@@ -93,14 +93,14 @@ namespace BravaRa.Printing
                     // The page is shrunk by 2 mm across and 8 mm down. When the wanted orientation
                     // differs from the paper's, the dimensions are swapped. For example, A4
                     // portrait gives 208 x 289 mm, and wide mode gives 289 x 208 mm.
-                    OBSARIXSize orsize = new OBSARIXSize(bravaRaSettings.PaperSize.mmWidth, bravaRaSettings.PaperSize.mmHeight);
+                    OBSARIXSize paperSize = new OBSARIXSize(bravaRaSettings.PaperSize.mmWidth, bravaRaSettings.PaperSize.mmHeight);
                     OBSARIXSize size = new OBSARIXSize();
                     float deltaWidth = 2;
                     float deltaHeight = 8;
-                    if (isWideMode == orsize.isWide)
-                        size.mm((float)Math.Floor(orsize.mmWidth - deltaWidth), (float)Math.Floor(orsize.mmHeight - deltaHeight));
+                    if (isWideMode == paperSize.isWide)
+                        size.mm((float)Math.Floor(paperSize.mmWidth - deltaWidth), (float)Math.Floor(paperSize.mmHeight - deltaHeight));
                     else
-                        size.mm((float)Math.Floor(orsize.mmHeight - deltaHeight), (float)Math.Floor(orsize.mmWidth - deltaWidth));
+                        size.mm((float)Math.Floor(paperSize.mmHeight - deltaHeight), (float)Math.Floor(paperSize.mmWidth - deltaWidth));
                     String pdfFile = GetPdfFileName();
                     // A fresh OBSARIXSize is built so the type is Custom and all units come from the
                     // floored mm values.
@@ -183,7 +183,7 @@ namespace BravaRa.Printing
             PdfDocument doc = new PdfDocument(filename);
             try
             {
-                //porec for deleting blank pages
+                //proc for deleting blank pages
                 for (int i = 0; i < doc.Pages.Count; i++)
                 {
                     PdfPageBase page = doc.Pages[i];
@@ -205,13 +205,13 @@ namespace BravaRa.Printing
                     // Only the first page sets the orientation for the whole job. The page is printed
                     // rotated when its wide flag differs from the paper's.
                     Boolean isLandscape = firstSize.isWide != paperSize.isWide;
-                    PdfSinglePageScalingMode scaingMode = bravaRaSettings.GetPageScaling();
+                    PdfSinglePageScalingMode scalingMode = bravaRaSettings.GetPageScaling();
                     int width = bravaRaSettings.PaperMargin.inch100Width;
                     int height = bravaRaSettings.PaperMargin.inch100Height;
                     doc.PageSettings.Rotate = isLandscape ? PdfPageRotateAngle.RotateAngle90 : PdfPageRotateAngle.RotateAngle0;
                     doc.PageSettings.Orientation = isLandscape ? PdfPageOrientation.Landscape : PdfPageOrientation.Portrait;
                     doc.PrintSettings.Landscape = isLandscape;
-                    doc.PrintSettings.SelectSinglePageLayout(scaingMode, false);
+                    doc.PrintSettings.SelectSinglePageLayout(scalingMode, false);
                     // The margin's width value sets left and right, and its height value sets top and
                     // bottom, all in hundredths of an inch.
                     doc.PrintSettings.SetPaperMargins(height, height, width, width);
