@@ -68,22 +68,6 @@ namespace BravaRa.Cloud
         /// </summary>
         private Printer printer = null;
         /// <summary>
-        /// 打印任务标题
-        /// </summary>
-        private string printName = string.Empty;
-        /// <summary>
-        /// 打印任务地址
-        /// </summary>
-        private string printUrl = string.Empty;
-        /// <summary>
-        /// 打印份数
-        /// </summary>
-        private short printCopies = 1;
-        /// <summary>
-        /// 打印横向
-        /// </summary>
-        private bool printLandscape = true;
-        /// <summary>
         /// 构造函数
         /// </summary>
         public CloudClientDispatcher(CloudClientMerchant merchant, CloudClientStatus status, CloudClientSettings settings, Printer printer)
@@ -146,18 +130,15 @@ namespace BravaRa.Cloud
         /// </summary>
         private void OnMessagePrint(JObject data)
         {
-            //得到打印参数
-            this.printName = data["name"].ToString();
-            this.printUrl = data["content"].ToString();
-            this.printCopies = short.Parse(data["copies"].ToString());
-            this.printLandscape = bool.Parse(data["landscape"].ToString());
+            //得到打印参数（每条消息各自一份，下一条打印消息不会改写）
+            string name = data["name"].ToString();
+            string url = data["content"].ToString();
+            short copies = short.Parse(data["copies"].ToString());
+            bool landscape = bool.Parse(data["landscape"].ToString());
             string log = string.Format("\n\tName: {0}\n\tUrl: {1}\n\tCopies: {2}\n\tLandscape: {3}",
-                this.printName, this.printUrl, this.printCopies, this.printLandscape);
+                name, url, copies, landscape);
             LogHelper.Info(GetType(), string.Format("Message Received - Print - {0}", log));
-            //开启线程进行打印工作，参数随线程传入，下一条打印消息不会改写
-            string url = this.printUrl;
-            short copies = this.printCopies;
-            bool landscape = this.printLandscape;
+            //开启线程进行打印工作，参数随线程传入
             Thread thread = new Thread(() => DownloadAndPrint(url, copies, landscape));
             thread.IsBackground = true;
             thread.Start();
